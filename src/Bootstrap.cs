@@ -95,9 +95,11 @@ namespace CitySim
             Object.DestroyImmediate(sea.GetComponent<Collider>());
             sea.transform.SetParent(_world.transform, false);
             sea.transform.position = new Vector3(_terrain.Width / 2f, 0, _terrain.Height / 2f);
-            // Both axes use Width, so the sea is square and at least twice the island's size on
-            // each side.
-            sea.transform.localScale = new Vector3(_terrain.Width * 2f, 1f, _terrain.Width * 2f);
+            // The quad lies in its XY plane facing -Z; turned 90° about X it lies flat, facing up.
+            sea.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            // Both axes of its plane use Width, so the sea is square and at least twice the
+            // island's size on each side.
+            sea.transform.localScale = new Vector3(_terrain.Width * 2f, _terrain.Width * 2f, 1f);
             var mr = sea.GetComponent<MeshRenderer>();
             var water = new Material(Resources.Load<Material>("Materials/Water")) { name = "Water (runtime)" };
             water.SetTexture("_DepthMap", IslandBuilder.BakeDepthMap(_field, 3.2f));

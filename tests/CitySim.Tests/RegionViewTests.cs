@@ -28,6 +28,20 @@ namespace CitySim.Tests
         }
 
         [Fact]
+        public void SeaLiesFlatAtWaterLevelAroundTheRegion()
+        {
+            Engine.Frame();
+            var sea = GameObject.Find("Sea").transform;
+            foreach (var corner in new[] { -0.5f, 0.5f })
+            {
+                var p = sea.position + sea.rotation * new Vector3(corner * sea.localScale.x, corner * sea.localScale.y, 0f);
+                Assert.Equal(0f, p.y, 3);
+                Assert.Equal(384f + corner * 1536f, p.x, 2);
+                Assert.Equal(256f + corner * 1536f, p.z, 2);
+            }
+        }
+
+        [Fact]
         public void PlayerTakesTheSeedFromTheCommandLineAndIgnoresATrailingSeed()
         {
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
