@@ -18,9 +18,10 @@ while ((line = Console.ReadLine()) != null)
             for (int i = int.Parse(words[1]); i > 0; i--) Engine.Frame();
             break;
         case "key":
-            Engine.SetKey(Key(words[1]), true);
+            var key = Key(words[1]);
+            Engine.SetKey(key, true);
             Engine.Frame();
-            Engine.SetKey(Key(words[1]), false);
+            Engine.SetKey(key, false);
             break;
         case "hold":
             Engine.SetKey(Key(words[1]), true);
@@ -40,13 +41,14 @@ while ((line = Console.ReadLine()) != null)
             Engine.Frame();
             break;
         case "drag":
+            int dragged = int.Parse(words[1]);
             float dx = Number(words[2]), dy = Number(words[3]);
-            Engine.SetButton(int.Parse(words[1]), true);
+            Engine.SetButton(dragged, true);
             Engine.SetPointer(Input.mousePosition.x + dx, Input.mousePosition.y + dy);
             Engine.SetAxis("Mouse X", dx);
             Engine.SetAxis("Mouse Y", dy);
             Engine.Frame();
-            Engine.SetButton(int.Parse(words[1]), false);
+            Engine.SetButton(dragged, false);
             break;
         case "wheel":
             Engine.SetAxis("Mouse ScrollWheel", Number(words[1]));
