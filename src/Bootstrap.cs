@@ -57,7 +57,7 @@ namespace CitySim
             // Stops one short of the end because "-seed" needs a value after it; a trailing
             // "-seed" is ignored.
             for (int i = 0; i < args.Length - 1; i++)
-                if (args[i] == "-seed") ulong.TryParse(args[i + 1], out Seed);
+                if (args[i] == "-seed" && ulong.TryParse(args[i + 1], out var seed)) Seed = seed;
         }
 
         public void BuildIsland(ulong seed)
