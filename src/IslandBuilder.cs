@@ -27,7 +27,7 @@ namespace CitySim
             terrainMat.SetTexture("_Control", BakeControlMap(hf));
             terrainMat.SetTexture("_AlbedoArr", Resources.Load<Texture2DArray>("Terrain/TerrainAlbedo"));
             terrainMat.SetTexture("_NormalArr", Resources.Load<Texture2DArray>("Terrain/TerrainNormal"));
-            terrainMat.SetFloat("_LevelHeight", 2.2f);
+            terrainMat.SetFloat("_LevelHeight", RegionHeightField.LevelHeight);
             terrainMat.SetVector("_RegionSize", new Vector4(hf.RegionWidth, hf.RegionDepth, 0, 0));
             // The heightfield has NX by NZ samples, so there are one fewer cells than samples on
             // each axis.
@@ -177,15 +177,15 @@ namespace CitySim
             int texW = hf.Terrain.Width * TexPerTile;
             int texH = hf.Terrain.Height * TexPerTile;
             var px = new Color32[texW * texH];
-            for (int py = 0; py < texH; py++)
+            for (int texY = 0; texY < texH; texY++)
             {
-                for (int pxx = 0; pxx < texW; pxx++)
+                for (int texX = 0; texX < texW; texX++)
                 {
                     // Texel centres are mapped back into world units, so with 3 texels per cell
                     // they fall at 1/6, 1/2 and 5/6 of the cell.
-                    float wx = (pxx + 0.5f) / TexPerTile;
-                    float wz = (py + 0.5f) / TexPerTile;
-                    px[py * texW + pxx] = Ground(hf, wx, wz, pxx, py);
+                    float wx = (texX + 0.5f) / TexPerTile;
+                    float wz = (texY + 0.5f) / TexPerTile;
+                    px[texY * texW + texX] = Ground(hf, wx, wz, texX, texY);
                 }
             }
             var tex = new Texture2D(texW, texH, TextureFormat.RGBA32, true, false)
@@ -209,10 +209,8 @@ namespace CitySim
 
         static Color Ground(RegionHeightField hf, float wx, float wz, int px, int py)
         {
-            float h = hf.Y[Mathf.Clamp(Mathf.RoundToInt(wz), 0, hf.NZ - 1) * hf.NX +
-                           Mathf.Clamp(Mathf.RoundToInt(wx), 0, hf.NX - 1)];
             // Read interpolated heights and the water class.
-            h = hf.HeightAt(wx, wz);
+            float h = hf.HeightAt(wx, wz);
             byte waterClass = hf.WaterClassAt(wx, wz);
             float broad = Noise(wx, wz, 0.045f, 3.1f);   // patch colour variation
             float fine = Noise(wx, wz, 0.190f, 8.2f);    // dithering
