@@ -19,7 +19,6 @@ namespace CitySim
             // One corner per cell edge: a terrain of W by H cells gives (W+1) by (H+1) heights.
             Terrain = t; NX = t.Width + 1; NZ = t.Height + 1;
             Y = new float[NX * NZ];
-            int cw = t.Width + 1;
             // Corners bicubic-sampled from the heightmap at the sim's own
             // 1 wu resolution.
             float waterTop = t.SeaLevel - 0.5f;
@@ -29,7 +28,7 @@ namespace CitySim
                     float fx = ci / (float)Samples;
                     // Field row j grows with world z while terrain rows grow the other way, hence
                     // Height minus j.
-                    Y[cj * NX + ci] = Bicubic(t, cw, fx, t.Height - cj / (float)Samples);
+                    Y[cj * NX + ci] = Bicubic(t, NX, fx, t.Height - cj / (float)Samples);
                 }
             // Three blur passes of radius 2 at 1 wu; open land away from water
             // then gets a wider blur.
@@ -39,18 +38,16 @@ namespace CitySim
                 for (int i = 0; i < NX; i++)
                 {
                     float y = Y[j * NX + i];
-                    // Heights are measured relative to SeaLevel-0.5.
-                    float waterLine = waterTop;
                     // The noise sum is roughly centred on zero over the 0..0.85 range of the two
                     // weighted octaves.
-                    float nz = Mathf.PerlinNoise(i * 0.09f + 11.3f, j * 0.09f + 4.7f) * 0.6f
-                             + Mathf.PerlinNoise(i * 0.31f, j * 0.31f + 9f) * 0.25f - 0.43f;
+                    float noise = Mathf.PerlinNoise(i * 0.09f + 11.3f, j * 0.09f + 4.7f) * 0.6f
+                                + Mathf.PerlinNoise(i * 0.31f, j * 0.31f + 9f) * 0.25f - 0.43f;
                     // No noise underwater; it ramps in over the first ~1.5 wu
                     // above the waterline, so the shoreline shape stays exact.
-                    float shore = Mathf.Clamp01((y - waterLine) / 1.5f);
+                    float shore = Mathf.Clamp01((y - waterTop) / 1.5f);
                     // Sea level minus 0.5 becomes height 0, and every value is scaled by
                     // LevelHeight; e.g. land 1 wu above the water line with no noise ends at 2.2.
-                    Y[j * NX + i] = (y - waterLine + nz * 0.5f * shore) * LevelHeight;
+                    Y[j * NX + i] = (y - waterTop + noise * 0.5f * shore) * LevelHeight;
                 }
         }
 
@@ -110,9 +107,9 @@ namespace CitySim
         /// Separable box blur, horizontal into tmp and then vertical back in place; windows are cut
         /// at the edges and averaged over the samples that remain.
         /// </summary>
-        void Blur(float[] Y, int passes, int radius)
+        void Blur(float[] values, int passes, int radius)
         {
-            float[] tmp = new float[Y.Length];
+            float[] tmp = new float[values.Length];
             for (int p = 0; p < passes; p++)
             {
                 for (int j = 0; j < NZ; j++)
@@ -122,20 +119,20 @@ namespace CitySim
                         for (int dx = -radius; dx <= radius; dx++)
                         {
                             int x = i + dx; if (x < 0 || x >= NX) continue;
-                            s += Y[j * NX + x]; n++;
+                            s += values[j * NX + x]; n++;
                         }
                         tmp[j * NX + i] = s / n;
                     }
-                for (int i = 0; i < NZ; i++)
-                    for (int j = 0; j < NX; j++)
+                for (int j = 0; j < NZ; j++)
+                    for (int i = 0; i < NX; i++)
                     {
                         float s = 0; int n = 0;
                         for (int dy = -radius; dy <= radius; dy++)
                         {
-                            int y = i + dy; if (y < 0 || y >= NZ) continue;
-                            s += tmp[y * NX + j]; n++;
+                            int y = j + dy; if (y < 0 || y >= NZ) continue;
+                            s += tmp[y * NX + i]; n++;
                         }
-                        Y[i * NX + j] = s / n;
+                        values[j * NX + i] = s / n;
                     }
             }
         }
@@ -183,11 +180,11 @@ namespace CitySim
             float c = Tree(x0, y0 + 1), d = Tree(x0 + 1, y0 + 1);
             float v = Mathf.Lerp(Mathf.Lerp(a, b, dx), Mathf.Lerp(c, d, dx), dy);
             // Fine noise keeps the woodland edge close to the actual tree mass.
-            float j = Mathf.PerlinNoise(x * 0.45f + 40f, z * 0.45f + 17f) * 0.6f
-                    + Mathf.PerlinNoise(x * 1.3f, z * 1.3f + 5f) * 0.4f;
+            float jitter = Mathf.PerlinNoise(x * 0.45f + 40f, z * 0.45f + 17f) * 0.6f
+                         + Mathf.PerlinNoise(x * 1.3f, z * 1.3f + 5f) * 0.4f;
             // The noise shifts cover by at most about ±0.23, and the 1.25 gain lets partly wooded
             // spots reach full cover.
-            return Mathf.Clamp01(v * 1.25f + (j - 0.5f) * 0.55f);
+            return Mathf.Clamp01(v * 1.25f + (jitter - 0.5f) * 0.55f);
         }
 
         float Tree(int tx, int ty)
